@@ -334,15 +334,15 @@ namespace Tiletastic
 					id++;
 				}
 				bmp.InsertRange(id, lstbmps);
-				// If the selection was after this point, move it up
+				// If the selection was at or after this point, move it up
 				if (selected != null)
 				{
 					for (int k = 0; k < 2; k++)
 					{
 						int selid = bmp.PointToId(selected[k]);
-						if (selid > id)
+						if (selid >= id)
 						{
-							// Tiles after the insertion point shift forward by the inserted count,
+							// Tiles at or after the insertion point shift forward by the inserted count,
 							// e.g. inserting 3 tiles at id 5 moves a selected end at id 8 to id
 							// 11.
 							selected[k] = bmp.IdToPoint(selid + lstbmps.Count);

@@ -96,6 +96,18 @@ namespace Tiletastic.Tests
 		}
 
 		[Fact]
+		public void MoveOntoRightHalfOfTileJustBeforeKeepsTiles()
+		{
+			using (TestForm form = new TestForm(Sheets.Numbered(4, 4, 16), "sheet.png"))
+			{
+				form.Select(9, 10);
+				Assert.Equal(DragDropEffects.Move, form.Drop(form.Image.GetList(9, 10), 8, 0.75f, 0));
+				form.Backspace();
+				Assert.Equal(Range(new[] { 0, 15 }), Sheets.Order(form.Image));
+			}
+		}
+
+		[Fact]
 		public void DropRefusesOtherTileSizeAndCopiesWithCtrl()
 		{
 			using (TestForm source = new TestForm(Sheets.Numbered(4, 4, 16), "sheet.png"))
