@@ -94,14 +94,14 @@ namespace Tiletastic
 			{
 				return false;
 			}
-			// The stored filename only changes when the save succeeds, but true is returned
-			// regardless once a name was chosen.
-			if (SaveAsName(sfd.FileName))
+			// The stored filename only changes when the save succeeds
+			bool ret = SaveAsName(sfd.FileName);
+			if (ret)
 			{
 				filename = sfd.FileName;
 			}
 			SetTitle();
-			return true;
+			return ret;
 		}
 
 		private bool SaveAsName(string filename)

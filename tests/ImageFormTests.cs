@@ -145,5 +145,30 @@ namespace Tiletastic.Tests
 			}
 			Directory.Delete(dir, true);
 		}
+
+		[Fact]
+		public void SaveAsReportsFailedSave()
+		{
+			using (TestForm form = new TestForm(Sheets.Numbered(4, 4, 16), null))
+			using (Timer timer = new Timer())
+			{
+				form.Select(0, 0);
+				form.Backspace();
+				// Answers the Save As dialog with a name too long to be written
+				timer.Tick += (sender, e) =>
+				{
+					Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Save As");
+					if (dialog != null)
+					{
+						timer.Stop();
+						dialog.ActiveControl.Text = new string('a', 300) + ".png";
+						dialog.AcceptButton.PerformClick();
+					}
+				};
+				timer.Start();
+				Assert.False(form.Save());
+				Assert.Equal("Untitled*", form.Text);
+			}
+		}
 	}
 }
