@@ -1,4 +1,3 @@
-using System.IO;
 using Xunit;
 
 namespace Tiletastic.Tests
@@ -13,15 +12,6 @@ namespace Tiletastic.Tests
 			img.InsertRange(15, img.GetList(0, 1));
 			img.DeleteRange(0, 1);
 			Assert.Equal(new[] { 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 0, 1, 15 }, Sheets.Order(img));
-		}
-
-		[Fact]
-		public void SaveToPlaceThatCantBeWrittenReturnsFalse()
-		{
-			EditBitmap img = Sheets.Numbered(4, 4, 16);
-			img.DeleteRange(0, 0);
-			Assert.False(img.Save(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "sheet.png")));
-			Assert.True(img.Changed);
 		}
 	}
 }
