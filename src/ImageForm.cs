@@ -240,9 +240,9 @@ namespace Tiletastic
 
 		private void ImageForm_MouseMove(object sender, MouseEventArgs e)
 		{
-			// Control.MousePosition is in screen coordinates, matching what ClientToTile expects,
+			// Control.MousePosition is in screen coordinates, matching what ScreenToTile expects,
 			// rather than the client coordinates in e.
-			tilehover = ClientToTile(Control.MousePosition);
+			tilehover = ScreenToTile(Control.MousePosition);
 			if (tilehover != null && selecting)
 			{
 				// While the button is held, the second end follows the mouse; the first end stays
@@ -276,9 +276,9 @@ namespace Tiletastic
 			// Valid if dragged over and the items are correct sized tiles
 			List<RawBitmap> lstbmps = e.Data.GetData(typeof(List<RawBitmap>)) as List<RawBitmap>;
 
-			// ClientToTile and GetEdgeAt take screen coordinates; DragEventArgs X and Y are
+			// ScreenToTile and GetEdgeAt take screen coordinates; DragEventArgs X and Y are
 			// already in screen coordinates.
-			inserttile = ClientToTile(new Point(e.X, e.Y));
+			inserttile = ScreenToTile(new Point(e.X, e.Y));
 			insertedge = GetEdgeAt(new Point(e.X, e.Y));
 			if (inserttile != null && lstbmps != null)
 			{
@@ -397,7 +397,7 @@ namespace Tiletastic
 		}
 
 		/// <summary>
-		/// scale, tlx and tly are set here and read by ClientToTile, TileToClient and the Scr*
+		/// scale, tlx and tly are set here and read by ScreenToTile, TileToClient and the Scr*
 		/// properties, so hit testing uses the layout from the last paint.
 		/// </summary>
 		protected override void OnPaint(PaintEventArgs e)
@@ -526,7 +526,7 @@ namespace Tiletastic
 			get { return bmp.TileHeight * scale; }
 		}
 
-		Point? ClientToTile(Point scrpos)
+		Point? ScreenToTile(Point scrpos)
 		{
 			Point clientpos = PointToClient(scrpos);
 			Point pt = new Point();
