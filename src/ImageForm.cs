@@ -148,7 +148,7 @@ namespace Tiletastic
 		{
 			InitializeComponent();
 			MouseMove += new System.Windows.Forms.MouseEventHandler(ImageForm_MouseMove);
-			Resize += new EventHandler(ImageForm_ResizeEnd);
+			Resize += new EventHandler(ImageForm_Resize);
 
 			// Only needed for selection/dragging, but establish these anyway
 			MouseDown += new MouseEventHandler(ImageForm_MouseDown);
@@ -168,7 +168,7 @@ namespace Tiletastic
 			// Set the title correctly
 			SetTitle();
 			// Initial paint so the layout values are set before the first mouse event.
-			ImageForm_ResizeEnd(null, null);
+			ImageForm_Resize(null, null);
 		}
 
 		private void ImageForm_MouseDown(object sender, MouseEventArgs e)
@@ -366,7 +366,7 @@ namespace Tiletastic
 			}
 		}
 
-		private void ImageForm_ResizeEnd(object sender, EventArgs e)
+		private void ImageForm_Resize(object sender, EventArgs e)
 		{
 			Refresh();
 		}
