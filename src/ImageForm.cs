@@ -453,18 +453,14 @@ namespace Tiletastic
 				if (dragging)
 				{
 					// Cycle colour to make it obvious that you can drag from the selected blocks
-					DateTime now = DateTime.Now;
-					// Ticks are 100ns, so dividing by 25600 gives 2.56ms steps; masking with 0x1ff
-					// gives 0..511, a cycle of about 1.3s.
-					int c = (int)((now.Ticks / 25600) & 0x1ff);	// Ticks are 100ns => 2.56ms steps/1.3s cycle
+					int c = (int)((DateTime.Now.Ticks / 25600) & 0x1ff);	// Ticks are 100ns => 2.56ms steps/1.3s cycle
 					// Folding 256..511 back down to 255..0 makes the colour ramp up and down
 					// instead of jumping from blue back to red.
 					if (c >= 256)
 					{
 						c = 511 - c;
 					}
-					Color color = Color.FromArgb(c, 0, 255 - c);
-					rpen = new Pen(color);
+					rpen = new Pen(Color.FromArgb(c, 0, 255 - c));
 				}
 				else
 				{
